@@ -1,6 +1,6 @@
 /*
- * Enables visual styles, GDI text rendering and system-aware DPI, and must run before any window
- * exists.
+ * Enables visual styles and GDI text rendering (.NET Framework 4.8 has no SetHighDpiMode), and
+ * must run before any window exists.
  */
 namespace PrinterTonerMonitor;
 
@@ -10,6 +10,5 @@ static class ApplicationConfiguration
     {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
-        Application.SetHighDpiMode(HighDpiMode.SystemAware);
     }
 }

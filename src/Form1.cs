@@ -390,6 +390,7 @@ namespace PrinterTonerMonitor
             this.Name = "Form1";
             this.Text = "CALVOVIA Ultimate Print Toner App";
             this.Load += new System.EventHandler(this.Form1_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).EndInit();
             this.menuStrip1.ResumeLayout(false);
             this.menuStrip1.PerformLayout();
@@ -528,9 +529,9 @@ namespace PrinterTonerMonitor
                                 try
                                 {
                                     EmailHelper.SendAlert(
-                                        "smtp.yourdomain.com", 587,
-                                        "alert@yourdomain.com", "password",
-                                        "alert@yourdomain.com", "itadmin@yourdomain.com",
+                                        Settings.Default.SmtpServer, Settings.Default.SMTPPort,
+                                        Settings.Default.SMTPUser, Settings.Default.SMTPPass,
+                                        Settings.Default.EmailFrom, Settings.Default.EmailTo,
                                         "Low Toner Alert: " + printer.Name,
                                         $"{printer.Name} ({printer.IP}) is at {printer.LastLevel}% toner."
                                     );
@@ -821,7 +822,7 @@ namespace PrinterTonerMonitor
 
             foreach (var printer in Printers)
             {
-                int threshold = Properties.Settings.Default.LowTonerThreshold; // UI threshold
+                int threshold = Settings.Default.LowTonerThreshold; // UI threshold
                 if ((printer.BlackLevel >= 0 && printer.BlackLevel < threshold) ||
                     (printer.CyanLevel >= 0 && printer.CyanLevel < threshold) ||
                     (printer.MagentaLevel >= 0 && printer.MagentaLevel < threshold) ||
@@ -841,12 +842,12 @@ namespace PrinterTonerMonitor
                             alertMsg += $"- Yellow: {printer.YellowLevel}%\n";
 
                         EmailHelper.SendAlert(
-                            Properties.Settings.Default.SmtpServer,
-                            Properties.Settings.Default.SMTPPort,
-                            Properties.Settings.Default.SMTPUser,
-                            Properties.Settings.Default.SMTPPass,
-                            Properties.Settings.Default.EmailFrom,
-                            Properties.Settings.Default.EmailTo,
+                            Settings.Default.SmtpServer,
+                            Settings.Default.SMTPPort,
+                            Settings.Default.SMTPUser,
+                            Settings.Default.SMTPPass,
+                            Settings.Default.EmailFrom,
+                            Settings.Default.EmailTo,
                             "Toner Alert: " + printer.Name,
                             alertMsg
                         );
@@ -1190,7 +1191,7 @@ namespace PrinterTonerMonitor
 
         public void ApplyScanInterval()
         {
-            int minutes = Properties.Settings.Default.ScanIntervalMinutes;
+            int minutes = Settings.Default.ScanIntervalMinutes;
             if (minutes < 1) minutes = 1;
 
             timer1.Stop();
