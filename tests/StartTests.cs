@@ -1,0 +1,31 @@
+using System.Text.RegularExpressions;
+using PrinterTonerMonitor;
+
+public class StartTests : ProgramTest
+{
+    [Fact]
+    public void ProgramStartsWithGridMenuAndCountdown()
+    {
+        var form = Start();
+
+        Assert.True(Ui.Run(() => form.Visible && Grid(form).Visible));
+        var menu = Ui.Get<MenuStrip>(form, "menuStrip1");
+        Assert.Equal(new[] { "Export to .csv", "SMTP Settings", "Setting" },
+            Ui.Run(() => menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray()));
+        Ui.WaitFor(() => Regex.IsMatch(Ui.Get<Label>(form, "label4").Text, @"^Next scan at: \d\d:\d\d:\d\d \(in \d\d:\d\d\)$"));
+    }
+
+    [Fact]
+    public void LicenceStateAtStart()
+    {
+        var form = Start();
+        Assert.Contains("No license file found. Only scanning is available.", Messages());
+        var label = Ui.Get<Label>(form, "lblLicenseInfo");
+        Assert.StartsWith("License: Free | Days left: ", Ui.Run(() => label.Text));
+        Assert.Equal(Color.Red, Ui.Run(() => label.ForeColor));
+
+        File.WriteAllText(LicencePath, new string('x', 9999));
+        Start();
+        Assert.Equal("Invalid license file.", Messages().Last());
+    }
+}
