@@ -59,7 +59,7 @@ public abstract class ProgramTest : IDisposable
     protected static DataGridView Grid(Form1 form) => Ui.Get<DataGridView>(form, "dataGridView1");
 
     protected static List<Printer> Rows(Form1 form) =>
-        Ui.Run(() => Grid(form).Rows.Cast<DataGridViewRow>().Select(r => (Printer)r.DataBoundItem).ToList());
+        Ui.Run(() => Grid(form).Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => (Printer)r.DataBoundItem).ToList());
 
     /// <summary>Changes a supply's level on a stand-in printer (row 1 Black, 2 Cyan, 3 Magenta, 4 Yellow).</summary>
     protected static void SetLevel(string ip, int supply, int level)
@@ -72,6 +72,7 @@ public abstract class ProgramTest : IDisposable
 
     public void Dispose()
     {
+        Assert.DoesNotContain(Messages(), m => m.StartsWith("Unhandled: "));
         foreach (var form in forms)
             Ui.Run(() => { if (!form.IsDisposed) form.Close(); });
         Environment.CurrentDirectory = Path.GetTempPath();

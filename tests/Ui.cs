@@ -26,6 +26,7 @@ public static class Ui
         {
             typeof(Form1).Assembly.GetType("PrinterTonerMonitor.ApplicationConfiguration")
                 .GetMethod("Initialize").Invoke(null, null);
+            Application.ThreadException += (s, e) => { lock (Messages) Messages.Add("Unhandled: " + e.Exception); };
             invoker = new Control();
             invoker.CreateControl();
             var watcher = new System.Windows.Forms.Timer { Interval = 100 };
@@ -76,7 +77,7 @@ public static class Ui
     public static void Set(object target, string name, object value) =>
         target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
-    public static void Click(object form, string name) => Get<IButtonControl>(form, name).PerformClick();
+    public static void Click(object form, string name) => Run(() => Get<IButtonControl>(form, name).PerformClick());
 
     private static void Answer()
     {
