@@ -70,7 +70,7 @@ public abstract class ProgramTest : IDisposable
         Assert.Equal(0, set.ExitCode);
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         Assert.DoesNotContain(Messages(), m => m.StartsWith("Unhandled: "));
         foreach (var form in forms)

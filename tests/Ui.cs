@@ -71,8 +71,15 @@ public static class Ui
         }
     }
 
-    public static T Get<T>(object target, string name) =>
-        (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
+    public static T Get<T>(object target, string name)
+    {
+        for (var type = target.GetType(); ; type = type.BaseType)
+        {
+            var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+            if (field != null)
+                return (T)field.GetValue(target);
+        }
+    }
 
     public static void Set(object target, string name, object value) =>
         target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
