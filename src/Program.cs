@@ -1,5 +1,5 @@
 /*
- * Starts the app on a single-threaded apartment thread, applies visual and DPI defaults, then runs
+ * Starts the app on a single-threaded apartment thread, applies the visual defaults, then runs
  * Form1 as the main window.
  */
 namespace PrinterTonerMonitor;

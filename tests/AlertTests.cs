@@ -53,8 +53,7 @@ public class AlertTests : ProgramTest
         Assert.DoesNotContain("Black", body);
 
         smtp.ClearReceivedEmail();
-        Ui.Run(() => typeof(System.Windows.Forms.Timer).GetMethod("OnTick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(Ui.Get<System.Windows.Forms.Timer>(form, "timer1"), new object[] { EventArgs.Empty }));
+        Tick(form);
         Assert.Equal(expected, Subjects());
     }
 

@@ -3,10 +3,6 @@ using PrinterTonerMonitor;
 
 public class PrinterCheckTests : ProgramTest
 {
-    private static void Tick(Form1 form) => Ui.Run(() =>
-        typeof(System.Windows.Forms.Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(Ui.Get<System.Windows.Forms.Timer>(form, "timer1"), new object[] { EventArgs.Empty }));
-
     [Fact]
     public void AutoScanAddsAnsweringPrinters()
     {

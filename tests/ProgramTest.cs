@@ -56,6 +56,11 @@ public abstract class ProgramTest : IDisposable
         return form;
     }
 
+    /// <summary>Fires timer1 as its interval running out would, through the handler the program registered.</summary>
+    protected static void Tick(Form1 form) => Ui.Run(() =>
+        typeof(System.Windows.Forms.Timer).GetMethod("OnTick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .Invoke(Ui.Get<System.Windows.Forms.Timer>(form, "timer1"), new object[] { EventArgs.Empty }));
+
     protected static DataGridView Grid(Form1 form) => Ui.Get<DataGridView>(form, "dataGridView1");
 
     protected static List<Printer> Rows(Form1 form) =>
