@@ -4,6 +4,7 @@
  * recorded. Windows it starts are closed at the end.
  */
 using System.Diagnostics;
+using System.Reflection;
 using System.Text.Json;
 using PrinterTonerMonitor;
 
@@ -58,7 +59,7 @@ public abstract class ProgramTest : IDisposable
 
     /// <summary>Fires timer1 as its interval running out would, through the handler the program registered.</summary>
     protected static void Tick(Form1 form) => Ui.Run(() =>
-        typeof(System.Windows.Forms.Timer).GetMethod("OnTick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+        typeof(System.Windows.Forms.Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance)
             .Invoke(Ui.Get<System.Windows.Forms.Timer>(form, "timer1"), new object[] { EventArgs.Empty }));
 
     protected static DataGridView Grid(Form1 form) => Ui.Get<DataGridView>(form, "dataGridView1");

@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using PrinterTonerMonitor;
 
 public class StartTests : ProgramTest
 {
