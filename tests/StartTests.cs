@@ -8,6 +8,7 @@ public class StartTests : ProgramTest
         var form = Start();
 
         Assert.True(Ui.Run(() => form.Visible && Grid(form).Visible));
+        Assert.Equal(new Size(1688, 733), Ui.Run(() => form.ClientSize));
         var menu = Ui.Get<MenuStrip>(form, "menuStrip1");
         Assert.Equal(new[] { "Export to .csv", "SMTP Settings", "Setting" },
             Ui.Run(() => menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray()));
