@@ -17,8 +17,8 @@ namespace PrinterTonerMonitor
         public AppSettingsForm()
         {
             InitializeComponent();
-            numThreshold.Value = Math.Max(numThreshold.Minimum, Math.Min(numThreshold.Maximum, Settings.Default.LowTonerThreshold));
-            numInterval.Value = Math.Max(numInterval.Minimum, Math.Min(numInterval.Maximum, Settings.Default.ScanIntervalMinutes));
+            numThreshold.Value = Settings.Default.LowTonerThreshold;
+            numInterval.Value = Settings.Default.ScanIntervalMinutes;
         }
 
         private void btnSave_Click(object sender, EventArgs e)
