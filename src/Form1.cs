@@ -501,8 +501,8 @@ namespace PrinterTonerMonitor
             foreach (var printer in Printers)
             {
                 {
-                    // Only scan 192.* printers
-                    if (!string.IsNullOrWhiteSpace(printer.IP) && printer.IP.StartsWith("192."))
+                    // Only scan printers that have an IP
+                    if (!string.IsNullOrWhiteSpace(printer.IP))
                     {
                         var toner = SnmpHelper.GetTonerPercentages(printer.IP);
                         if (toner != null)

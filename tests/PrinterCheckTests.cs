@@ -60,13 +60,14 @@ public class PrinterCheckTests : ProgramTest
     [Fact]
     public void ScheduledCheckRefreshesAndShowsNextScan()
     {
-        Save(new Printer { Name = "A", IP = PrinterA });
+        Save(new Printer { Name = "A", IP = PrinterA }, new Printer { Name = "C", IP = PrinterC });
         var form = Start();
         try
         {
             SetLevel(PrinterA, 3, 300);
+            SetLevel(PrinterC, 3, 200);
             Tick(form);
-            Assert.Equal(30, Rows(form)[0].MagentaLevel);
+            Assert.Equal(new[] { 30, 20 }, Rows(form).Select(p => p.MagentaLevel));
             var next = Ui.Get<DateTime>(form, "nextScanTime");
             Assert.InRange(next - DateTime.Now, TimeSpan.FromMinutes(29), TimeSpan.FromMinutes(30));
             Ui.WaitFor(() => Ui.Get<Label>(form, "label4").Text.StartsWith($"Next scan at: {next:HH:mm:ss} (in 29:"));
@@ -74,6 +75,7 @@ public class PrinterCheckTests : ProgramTest
         finally
         {
             SetLevel(PrinterA, 3, 600);
+            SetLevel(PrinterC, 3, 600);
         }
     }
 

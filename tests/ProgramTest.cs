@@ -10,7 +10,7 @@ using PrinterTonerMonitor;
 
 public abstract class ProgramTest : IDisposable
 {
-    protected const string PrinterA = "192.0.2.10", PrinterB = "192.0.2.11", Silent = "192.0.2.12";
+    protected const string PrinterA = "192.0.2.10", PrinterB = "192.0.2.11", Silent = "192.0.2.12", PrinterC = "10.10.12.10";
     protected readonly string Dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
     protected static readonly string LicencePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "license.txt");
     private readonly List<Form> forms = new List<Form>();
