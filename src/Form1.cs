@@ -432,7 +432,8 @@ namespace PrinterTonerMonitor
 
         private void SavePrintersToFile()
         {
-            string json = JsonSerializer.Serialize(Printers);
+            string json;
+            lock (Printers) json = JsonSerializer.Serialize(Printers);
             File.WriteAllText("printers.json", json);
         }
 
@@ -498,6 +499,7 @@ namespace PrinterTonerMonitor
 
         private void CheckPrinters()
         {
+            lock (Printers)
             foreach (var printer in Printers)
             {
                 {
@@ -641,7 +643,8 @@ namespace PrinterTonerMonitor
             if (string.IsNullOrWhiteSpace(columnName))
                 return; // Prevent null/empty property names
 
-            var sortedList = Printers.OrderBy(p =>
+            List<Printer> sortedList;
+            lock (Printers) sortedList = Printers.OrderBy(p =>
             {
                 var prop = p.GetType().GetProperty(columnName);
                 return prop?.GetValue(p, null);
@@ -682,7 +685,7 @@ namespace PrinterTonerMonitor
                 if (f.ShowDialog() == DialogResult.OK)
                 {
                     var printer = new Printer { Name = f.PrinterName, IP = f.PrinterIP };
-                    Printers.Add(printer);
+                    lock (Printers) Printers.Add(printer);
                     dataGridView1.DataSource = null;
                     dataGridView1.DataSource = new BindingList<Printer>(Printers);
                     dataGridView1.Columns["BlackLevel"].DefaultCellStyle.Format = "0'%'";
@@ -820,6 +823,7 @@ namespace PrinterTonerMonitor
         private void CheckAndSendTonerAlerts()
         {
 
+            lock (Printers)
             foreach (var printer in Printers)
             {
                 int threshold = Settings.Default.LowTonerThreshold; // UI threshold
@@ -863,7 +867,8 @@ namespace PrinterTonerMonitor
         private void button2_Click(object sender, EventArgs e)
         {
             // Find all printers with Select checked
-            var selectedPrinters = Printers.Where(p => p.Select).ToList();
+            List<Printer> selectedPrinters;
+            lock (Printers) selectedPrinters = Printers.Where(p => p.Select).ToList();
 
             if (selectedPrinters.Count == 0)
             {
@@ -872,6 +877,7 @@ namespace PrinterTonerMonitor
             }
 
             // Remove all selected printers from the list
+            lock (Printers)
             foreach (var printer in selectedPrinters)
                 Printers.Remove(printer);
 
@@ -1024,7 +1030,8 @@ namespace PrinterTonerMonitor
 
         private void SavePrinters()
         {
-            string json = JsonSerializer.Serialize(Printers);
+            string json;
+            lock (Printers) json = JsonSerializer.Serialize(Printers);
             File.WriteAllText(printerFile, json);
         }
 
@@ -1120,6 +1127,7 @@ namespace PrinterTonerMonitor
                 {
                     var csv = new System.Text.StringBuilder();
                     csv.AppendLine("Name,IP,Black,Cyan,Magenta,Yellow");
+                    lock (Printers)
                     foreach (var printer in Printers)
                     {
                         csv.AppendLine($"{printer.Name},{printer.IP},{printer.BlackLevel}%,{printer.CyanLevel}%,{printer.MagentaLevel}%,{printer.YellowLevel}%");

@@ -21,6 +21,18 @@ public class PrinterCheckTests : ProgramTest
     }
 
     [Fact]
+    public void CheckNowWhileAutoScanAdds()
+    {
+        Save(Enumerable.Range(1, 5).Select(n => new Printer { Name = "A" + n, IP = PrinterA }).ToArray());
+        var form = Start(pro: false);
+        Ui.Run(() => Ui.Get<TextBox>(form, "txtIpRange").Text = PrinterB);
+        Ui.Run(() => { Ui.Get<Button>(form, "button4").PerformClick(); Ui.Get<Button>(form, "button3").PerformClick(); });
+        Ui.WaitFor(() => Ui.Get<Label>(form, "lblScanMessag").Text.StartsWith("Scan complete!"));
+        Assert.Equal(6, Rows(form).Count);
+        Assert.Equal(PrinterB, Saved().Last().IP);
+    }
+
+    [Fact]
     public void AutoScanRejectsMalformedRange()
     {
         var form = Start();
