@@ -54,10 +54,27 @@ namespace PrinterTonerMonitor {
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string SMTPPass {
             get {
-                return ((string)(this["SMTPPass"]));
+                return Unprotect((string)(this["SMTPPass"]));
             }
             set {
-                this["SMTPPass"] = value;
+                this["SMTPPass"] = Protect(value);
+            }
+        }
+        
+        // The mail password is kept encrypted for the current user (DPAPI) in the settings file.
+        private static string Protect(string text) {
+            return global::System.Convert.ToBase64String(global::System.Security.Cryptography.ProtectedData.Protect(
+                global::System.Text.Encoding.UTF8.GetBytes(text ?? ""), null, global::System.Security.Cryptography.DataProtectionScope.CurrentUser));
+        }
+        
+        // A value that does not decrypt (blank, or stored in plain text before) is returned as stored.
+        private static string Unprotect(string stored) {
+            try {
+                return global::System.Text.Encoding.UTF8.GetString(global::System.Security.Cryptography.ProtectedData.Unprotect(
+                    global::System.Convert.FromBase64String(stored), null, global::System.Security.Cryptography.DataProtectionScope.CurrentUser));
+            }
+            catch (global::System.Exception ex) when (ex is global::System.FormatException || ex is global::System.Security.Cryptography.CryptographicException) {
+                return stored;
             }
         }
         

@@ -111,7 +111,10 @@ public class AlertTests : ProgramTest
         Assert.Equal("SMTP settings saved.", Messages().Last());
         Settings.Default.Reload();
         Assert.Equal(("127.0.0.1", smtp.Configuration.Port, "user"), (Settings.Default.SmtpServer, Settings.Default.SMTPPort, Settings.Default.SMTPUser));
-        OpenSmtpSettings(form, dialog => Assert.Equal("admin@example.test", Ui.Get<TextBox>(dialog, "txtTo").Text));
+        OpenSmtpSettings(form, dialog => Assert.Equal(("admin@example.test", "secret"), (Ui.Get<TextBox>(dialog, "txtTo").Text, Ui.Get<TextBox>(dialog, "txtPass").Text)));
+        string stored = string.Concat(Directory.GetFiles(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "user.config", SearchOption.AllDirectories).Select(File.ReadAllText));
+        Assert.Contains("127.0.0.1", stored);
+        Assert.DoesNotContain("secret", stored);
     }
 
     [Fact]
