@@ -1189,7 +1189,7 @@ namespace PrinterTonerMonitor
 
             if (timeLeft.TotalSeconds > 0)
             {
-                lblNextScanTime.Text = $"Next scan at: {nextScanTime:HH:mm:ss} (in {timeLeft.Minutes:D2}:{timeLeft.Seconds:D2})";
+                lblNextScanTime.Text = $"Next scan at: {nextScanTime:HH:mm:ss} (in {(int)timeLeft.TotalMinutes:D2}:{timeLeft.Seconds:D2})";
             }
             else
             {
@@ -1212,7 +1212,7 @@ namespace PrinterTonerMonitor
         {
             TimeSpan timeLeft = nextScanTime - DateTime.Now;
             if (timeLeft.TotalSeconds > 0)
-                lblNextScanTime.Text = $"Next scan at: {nextScanTime:HH:mm:ss} (in {timeLeft.Minutes:D2}:{timeLeft.Seconds:D2})";
+                lblNextScanTime.Text = $"Next scan at: {nextScanTime:HH:mm:ss} (in {(int)timeLeft.TotalMinutes:D2}:{timeLeft.Seconds:D2})";
             else
                 lblNextScanTime.Text = "Scanning now...";
         }
@@ -1221,7 +1221,7 @@ namespace PrinterTonerMonitor
         {
             ApplyScanInterval();
             TimeSpan timeLeft = nextScanTime - DateTime.Now;
-            lblNextScanTime.Text = $"Next scan at: {nextScanTime:HH:mm:ss} (in {timeLeft.Minutes:D2}:{timeLeft.Seconds:D2})";
+            lblNextScanTime.Text = $"Next scan at: {nextScanTime:HH:mm:ss} (in {(int)timeLeft.TotalMinutes:D2}:{timeLeft.Seconds:D2})";
         }
 
         private void label4_Click(object sender, EventArgs e)

@@ -138,7 +138,7 @@ namespace PrinterTonerMonitor
 
                 // Timeout is in milliseconds, so 20000 gives 20 seconds. Send below is synchronous
                 // on the UI thread, so the dialog is unresponsive until it finishes or times out.
-                var smtp = new SmtpClient(smtpServer, port)
+                using var smtp = new SmtpClient(smtpServer, port)
                 {
                     Credentials = new NetworkCredential(username, password),
                     EnableSsl = chkSsl.Checked,
@@ -148,7 +148,7 @@ namespace PrinterTonerMonitor
 
                 // The MailMessage constructor throws on a malformed address, and that lands in the
                 // catch below with the other send failures.
-                var mail = new MailMessage(from, to)
+                using var mail = new MailMessage(from, to)
                 {
                     Subject = "Test Email from CALVOVIA App",
                     Body = "This is a test email. If you're reading this, SMTP works."
