@@ -64,7 +64,7 @@ namespace PrinterTonerMonitor {
         // The mail password is kept encrypted for the current user (DPAPI) in the settings file.
         private static string Protect(string text) {
             return global::System.Convert.ToBase64String(global::System.Security.Cryptography.ProtectedData.Protect(
-                global::System.Text.Encoding.UTF8.GetBytes(text ?? ""), null, global::System.Security.Cryptography.DataProtectionScope.CurrentUser));
+                global::System.Text.Encoding.UTF8.GetBytes(text), null, global::System.Security.Cryptography.DataProtectionScope.CurrentUser));
         }
         
         // A value that does not decrypt (blank, or stored in plain text before) is returned as stored.

@@ -2,7 +2,8 @@
 # Stand-in printer network, for tests and tries: runs the given command inside a network
 # namespace of its own (unshare -n, as root), where the stand-in printers answer SNMP (Debian's
 # snmpd with printer-a.conf at 192.0.2.10, and again at 10.10.12.10 for a printer in a 10.x range,
-# and printer-b.conf at 192.0.2.11), 192.0.2.12 answers ping but not SNMP, and Xvfb gives a display when none is set. Nothing here reaches a real network.
+# and printer-b.conf at 192.0.2.11), 192.0.2.12 answers ping but not SNMP, and Xvfb gives a
+# display when none is set. Nothing here reaches a real network.
 set -e
 if [ "$PRINTER_NETNS" != 1 ]; then
     PRINTER_NETNS=1 exec unshare -n bash "$0" "$@"
