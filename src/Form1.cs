@@ -86,7 +86,7 @@ namespace PrinterTonerMonitor
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.lblLicenseInfo = new System.Windows.Forms.Label();
             this.button5 = new System.Windows.Forms.Button();
-            this.label4 = new System.Windows.Forms.Label();
+            this.lblNextScanTime = new System.Windows.Forms.Label();
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
             this.menuStrip1.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
@@ -350,15 +350,15 @@ namespace PrinterTonerMonitor
             this.button5.UseVisualStyleBackColor = false;
             this.button5.Click += new System.EventHandler(this.button5_Click);
             // 
-            // label4
+            // lblNextScanTime
             // 
-            this.label4.AutoSize = true;
-            this.label4.Location = new System.Drawing.Point(28, 36);
-            this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(109, 20);
-            this.label4.TabIndex = 18;
-            this.label4.Text = "Next scan at: --";
-            this.label4.Click += new System.EventHandler(this.label4_Click);
+            this.lblNextScanTime.AutoSize = true;
+            this.lblNextScanTime.Location = new System.Drawing.Point(28, 36);
+            this.lblNextScanTime.Name = "lblNextScanTime";
+            this.lblNextScanTime.Size = new System.Drawing.Size(109, 20);
+            this.lblNextScanTime.TabIndex = 18;
+            this.lblNextScanTime.Text = "Next scan at: --";
+            this.lblNextScanTime.Click += new System.EventHandler(this.lblNextScanTime_Click);
             // 
             // Form1
             // 
@@ -366,7 +366,7 @@ namespace PrinterTonerMonitor
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.BackColor = System.Drawing.Color.DeepSkyBlue;
             this.ClientSize = new System.Drawing.Size(1688, 733);
-            this.Controls.Add(this.label4);
+            this.Controls.Add(this.lblNextScanTime);
             this.Controls.Add(this.button5);
             this.Controls.Add(this.lblLicenseInfo);
             this.Controls.Add(this.pictureBox1);
@@ -426,9 +426,7 @@ namespace PrinterTonerMonitor
         private PictureBox pictureBox1;
         private Label lblLicenseInfo;
         private Button button5;
-        private Label label4;
-
-        private Label lblNextScanTime => label4;
+        private Label lblNextScanTime;
 
         private void SavePrintersToFile()
         {
@@ -1224,7 +1222,7 @@ namespace PrinterTonerMonitor
             lblNextScanTime.Text = $"Next scan at: {nextScanTime:HH:mm:ss} (in {(int)timeLeft.TotalMinutes:D2}:{timeLeft.Seconds:D2})";
         }
 
-        private void label4_Click(object sender, EventArgs e)
+        private void lblNextScanTime_Click(object sender, EventArgs e)
         {
             MessageBox.Show("Label4 clicked!");
         }

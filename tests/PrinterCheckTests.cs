@@ -82,7 +82,7 @@ public class PrinterCheckTests : ProgramTest
             Assert.Equal(new[] { 30, 20 }, Rows(form).Select(p => p.MagentaLevel));
             var next = Ui.Get<DateTime>(form, "nextScanTime");
             Assert.InRange(next - DateTime.Now, TimeSpan.FromMinutes(29), TimeSpan.FromMinutes(30));
-            Ui.WaitFor(() => Ui.Get<Label>(form, "label4").Text.StartsWith($"Next scan at: {next:HH:mm:ss} (in 29:"));
+            Ui.WaitFor(() => Ui.Get<Label>(form, "lblNextScanTime").Text.StartsWith($"Next scan at: {next:HH:mm:ss} (in 29:"));
         }
         finally
         {

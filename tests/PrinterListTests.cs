@@ -71,7 +71,7 @@ public class PrinterListTests : ProgramTest
         Settings.Default.Reload();
         Assert.Equal((10, 5), (Settings.Default.LowTonerThreshold, Settings.Default.ScanIntervalMinutes));
         Assert.Equal(5 * 60 * 1000, Ui.Run(() => Ui.Get<System.Windows.Forms.Timer>(form, "timer1").Interval));
-        Ui.WaitFor(() => Ui.Get<Label>(form, "label4").Text.Contains("(in 04:"));
+        Ui.WaitFor(() => Ui.Get<Label>(form, "lblNextScanTime").Text.Contains("(in 04:"));
     }
 
     [Fact]

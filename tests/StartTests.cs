@@ -12,7 +12,7 @@ public class StartTests : ProgramTest
         var menu = Ui.Get<MenuStrip>(form, "menuStrip1");
         Assert.Equal(new[] { "Export to .csv", "SMTP Settings", "Setting" },
             Ui.Run(() => menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray()));
-        Ui.WaitFor(() => Regex.IsMatch(Ui.Get<Label>(form, "label4").Text, @"^Next scan at: \d\d:\d\d:\d\d \(in \d\d:\d\d\)$"));
+        Ui.WaitFor(() => Regex.IsMatch(Ui.Get<Label>(form, "lblNextScanTime").Text, @"^Next scan at: \d\d:\d\d:\d\d \(in \d\d:\d\d\)$"));
     }
 
     [Fact]
