@@ -42,7 +42,6 @@ namespace PrinterTonerMonitor
         private int LowTonerThreshold = 20;
         private int currentMessageIndex = 0;
 
-        private Label lblScanMessage;
         private System.Windows.Forms.Timer messageTimer;
         protected override void Dispose(bool disposing)
         {
@@ -79,7 +78,7 @@ namespace PrinterTonerMonitor
             this.progressBar1 = new System.Windows.Forms.ProgressBar();
             this.txtIpRange = new System.Windows.Forms.TextBox();
             this.label3 = new System.Windows.Forms.Label();
-            this.lblScanMessag = new System.Windows.Forms.Label();
+            this.lblScanMessage = new System.Windows.Forms.Label();
             this.btnSelectAllRows = new System.Windows.Forms.Button();
             this.btnDeselectallrows = new System.Windows.Forms.Button();
             this.btnLoadLicence = new System.Windows.Forms.Button();
@@ -266,16 +265,16 @@ namespace PrinterTonerMonitor
             this.label3.TabIndex = 10;
             this.label3.Text = " \"Examples:192.168.1.1-254,10.10.12.1-254, 10.111.10.1-254";
             // 
-            // lblScanMessag
+            // lblScanMessage
             // 
-            this.lblScanMessag.AutoSize = true;
-            this.lblScanMessag.Font = new System.Drawing.Font("Segoe UI", 10F, System.Drawing.FontStyle.Bold);
-            this.lblScanMessag.ForeColor = System.Drawing.Color.Black;
-            this.lblScanMessag.Location = new System.Drawing.Point(437, 627);
-            this.lblScanMessag.Name = "lblScanMessag";
-            this.lblScanMessag.Size = new System.Drawing.Size(333, 23);
-            this.lblScanMessag.TabIndex = 13;
-            this.lblScanMessag.Text = "Ready To Scan your network for Printers";
+            this.lblScanMessage.AutoSize = true;
+            this.lblScanMessage.Font = new System.Drawing.Font("Segoe UI", 10F, System.Drawing.FontStyle.Bold);
+            this.lblScanMessage.ForeColor = System.Drawing.Color.Black;
+            this.lblScanMessage.Location = new System.Drawing.Point(437, 627);
+            this.lblScanMessage.Name = "lblScanMessage";
+            this.lblScanMessage.Size = new System.Drawing.Size(333, 23);
+            this.lblScanMessage.TabIndex = 13;
+            this.lblScanMessage.Text = "Ready To Scan your network for Printers";
             // 
             // btnSelectAllRows
             // 
@@ -371,7 +370,7 @@ namespace PrinterTonerMonitor
             this.Controls.Add(this.lblLicenseInfo);
             this.Controls.Add(this.pictureBox1);
             this.Controls.Add(this.btnLoadLicence);
-            this.Controls.Add(this.lblScanMessag);
+            this.Controls.Add(this.lblScanMessage);
             this.Controls.Add(this.btnDeselectallrows);
             this.Controls.Add(this.btnSelectAllRows);
             this.Controls.Add(this.label3);
@@ -421,7 +420,7 @@ namespace PrinterTonerMonitor
         private System.Windows.Forms.ToolStripMenuItem settingToolStripMenuItem;
         private System.Windows.Forms.Button btnSelectAllRows;
         private System.Windows.Forms.Button btnDeselectallrows;
-        private Label lblScanMessag;
+        private Label lblScanMessage;
         private Button btnLoadLicence;
         private PictureBox pictureBox1;
         private Label lblLicenseInfo;
@@ -666,7 +665,7 @@ namespace PrinterTonerMonitor
             if (funnyMessages.Count == 0) return;
 
         
-            lblScanMessag.Text = funnyMessages[currentMessageIndex];
+            lblScanMessage.Text = funnyMessages[currentMessageIndex];
             currentMessageIndex = (currentMessageIndex + 1) % funnyMessages.Count;
         }
 
@@ -1003,7 +1002,7 @@ namespace PrinterTonerMonitor
             })).ToList();
 
             // 🔁 Start message timer
-            lblScanMessag.Text = "Scanning... please hold.";
+            lblScanMessage.Text = "Scanning... please hold.";
             currentMessageIndex = 0;
             messageTimer.Start();
 
@@ -1012,7 +1011,7 @@ namespace PrinterTonerMonitor
 
             // ✅ Stop message timer and show completion
             messageTimer.Stop();
-            lblScanMessag.Text = "Scan complete! Printers are trembling.";
+            lblScanMessage.Text = "Scan complete! Printers are trembling.";
 
 
 

@@ -10,7 +10,7 @@ public class PrinterCheckTests : ProgramTest
         var progress = Ui.Get<ProgressBar>(form, "progressBar1");
         Ui.Run(() => Ui.Get<TextBox>(form, "txtIpRange").Text = "192.0.2.10-12");
         Ui.Click(form, "button4");
-        Ui.WaitFor(() => Ui.Get<Label>(form, "lblScanMessag").Text.StartsWith("Scan complete!"));
+        Ui.WaitFor(() => Ui.Get<Label>(form, "lblScanMessage").Text.StartsWith("Scan complete!"));
 
         var rows = Rows(form).OrderBy(p => p.IP).ToList();
         Assert.Equal(new[] { PrinterA, PrinterB }, rows.Select(p => p.IP));
@@ -27,7 +27,7 @@ public class PrinterCheckTests : ProgramTest
         var form = Start(pro: false);
         Ui.Run(() => Ui.Get<TextBox>(form, "txtIpRange").Text = PrinterB);
         Ui.Run(() => { Ui.Get<Button>(form, "button4").PerformClick(); Ui.Get<Button>(form, "button3").PerformClick(); });
-        Ui.WaitFor(() => Ui.Get<Label>(form, "lblScanMessag").Text.StartsWith("Scan complete!"));
+        Ui.WaitFor(() => Ui.Get<Label>(form, "lblScanMessage").Text.StartsWith("Scan complete!"));
         Assert.Equal(6, Rows(form).Count);
         Assert.Equal(PrinterB, Saved().Last().IP);
     }
